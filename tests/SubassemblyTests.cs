@@ -60,6 +60,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ProxyIsUsedWhenTheTemplateIsAbsent()
+        {
+            Run();
+            File.Delete(Template);
+            var run = Run();
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains(string.Format(Calls, Filled), run.Output);
+        }
+
+        [Fact]
         public void TemplateNewerThanTheProxyIsCompiledAgain()
         {
             Run();

@@ -41,10 +41,6 @@ namespace Subassembly
                         shouldCompile = true;
                     }
                 }
-                else
-                {
-                    return;
-                }
             }
             if (shouldCompile)
             {
