@@ -23,8 +23,8 @@ namespace Subassembly
             string executingDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string dllFilePath = System.IO.Path.Combine(executingDir, "a4b663e22cd14d01b5e4f213ed68d33e_Proxy.dll");
 
-            string tempFileDir = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-            string tempDllTemplateFilePath = System.IO.Path.Combine(tempFileDir, "ProxyDllTemplate.tpl");
+            string templateDir = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string templateFilePath = System.IO.Path.Combine(templateDir, "ProxyDllTemplate.tpl");
             bool shouldCompile = false;
             if (!System.IO.File.Exists(dllFilePath)) 
             {
@@ -32,11 +32,11 @@ namespace Subassembly
             }
             else 
             {
-                if (System.IO.File.Exists(tempDllTemplateFilePath))
+                if (System.IO.File.Exists(templateFilePath))
                 {
-                    DateTime dllCreationTime = System.IO.File.GetLastWriteTime(dllFilePath);
-                    DateTime tempFileCreationTime = System.IO.File.GetLastWriteTime(tempDllTemplateFilePath);
-                    if (dllCreationTime < tempFileCreationTime)
+                    DateTime dllWriteTime = System.IO.File.GetLastWriteTime(dllFilePath);
+                    DateTime templateWriteTime = System.IO.File.GetLastWriteTime(templateFilePath);
+                    if (dllWriteTime < templateWriteTime)
                     {
                         shouldCompile = true;
                     }
@@ -44,7 +44,7 @@ namespace Subassembly
             }
             if (shouldCompile)
             {
-                string finalCodes = System.IO.File.ReadAllText(tempDllTemplateFilePath);
+                string finalCodes = System.IO.File.ReadAllText(templateFilePath);
                 finalCodes = finalCodes.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_4_Zeile_2_V2019_1");
                 finalCodes = finalCodes.Replace("%XamlFileName_Proxy%", "a4b663e22cd14d01b5e4f213ed68d33e");
                 finalCodes = finalCodes.Replace("%Version_Proxy%", "13.0.613.0");
