@@ -63,8 +63,8 @@ namespace Subassembly
         {
             try
             {
-                Assembly asem = Assembly.LoadFrom(dllFile);
-                Type subassemblyType = asem.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_4_Zeile_2_V2019_1", true);
+                Assembly assembly = Assembly.LoadFrom(dllFile);
+                Type subassemblyType = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_4_Zeile_2_V2019_1", true);
                 _DrawMethod = subassemblyType.GetMethod("Draw");
                 _GetLogicalNamesMethod = subassemblyType.GetMethod("GetLogicalNames");
                 _GetInputParametersMethod = subassemblyType.GetMethod("GetInputParameters");
