@@ -48,10 +48,7 @@ namespace Subassembly
                 finalCodes = finalCodes.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_4_Zeile_2_V2019_1");
                 finalCodes = finalCodes.Replace("%XamlFileName_Proxy%", "a4b663e22cd14d01b5e4f213ed68d33e");
                 finalCodes = finalCodes.Replace("%Version_Proxy%", "13.0.613.0");
-                string dll1 = "System.Windows.Forms.dll";
-                string dll2 = "Microsoft.CSharp.dll";
-                string dll3 = "System.dll";
-                string[] assemblies = new string[3] { dll1, dll2, dll3 };
+                string[] assemblies = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 if (System.IO.File.Exists(dllFilePath))
                     System.IO.File.Delete(dllFilePath);
                 CompileCodes(finalCodes, assemblies, dllFilePath);
